@@ -1,0 +1,19 @@
+/*
+ * Exception type that always needs a message, with or without an inner exception; it has no
+ * parameterless constructor.
+ */
+using System;
+
+namespace Prinerio.Storefront.Connector.InriverPmc
+{
+    public class LinkNotCreatedException : Exception
+    {
+        public LinkNotCreatedException(string message) : base(message)
+        {
+        }
+
+        public LinkNotCreatedException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
+    }
+}

@@ -48,6 +48,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc
             context.ConfigurationExpression.For<IPmcConfiguration>()
                    .Use<PmcConfiguration>();
             context.ConfigurationExpression.For<IEntityLoader>().Use<EntityLoader>();
+            context.ConfigurationExpression.For<inRiver.Remoting.Extension.IExtensionLog>().Use<InRiverLoggingAdapter>();
         }
     }
 }

@@ -12,7 +12,6 @@ using System.Reflection;
 using Prinerio.Storefront.Connector.Common.Catalog;
 using Prinerio.Storefront.Connector.Diagnostics;
 using Prinerio.Storefront.Connector.Extensions;
-using Prinerio.Storefront.Connector.InriverPmc.Diagnostics;
 
 namespace Prinerio.Storefront.Connector.InriverPmc.Catalog
 {

@@ -101,7 +101,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Catalog
         {
             // Keyed by resolved product code; codes with no matching product are simply absent.
             IDictionary<string, Entity> existingProducts = _profilingItem.Monitor(() =>
-                _entityLoader.LoadEntities(chunk.Select(x => _productCodeResolver.ResolveCode(x.RecordId)), _productUniqueFieldName));
+                _entityLoader.LoadEntities(chunk.Select(x => _productCodeResolver.ResolveCode(x.RecordId)), _productUniqueFieldName, LoadLevel.DataAndLinks));
 
             // Only outbound links of the configured product-item link type count, and other links
             // are ignored. The query is lazy and is evaluated once, by ToList inside the monitored

@@ -69,7 +69,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Catalog
             // One batched lookup per chunk instead of one per product; the result is keyed by
             // resolved product code, which TransformProduct uses for its TryGetValue. Products
             // missing from it are created new.
-            IDictionary<string, Entity> existingProducts = ProfilingItem.Monitor(() => _entityLoader.LoadEntities(products.Select(x => _productCodeResolver.ResolveCode(x.RecordId)).ToArray(), _productUniqueFieldName));
+            IDictionary<string, Entity> existingProducts = ProfilingItem.Monitor(() => _entityLoader.LoadEntities(products.Select(x => _productCodeResolver.ResolveCode(x.RecordId)).ToArray(), _productUniqueFieldName, LoadLevel.DataAndLinks));
             // Collects the variations of every product in the chunk into one item lookup at
             // LoadLevel.Overview; it is keyed by resolved variation code.
             IDictionary<string, Entity> existingItems = ProfilingItem.Monitor(() => _entityLoader.LoadEntities(products.SelectMany(x => x.Variations).Select(y => _variationCodeResolver.ResolveCode(y.DistinctProductVariantId)), _itemUniqueFieldName, LoadLevel.Overview));

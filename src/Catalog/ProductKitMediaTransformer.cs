@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using Prinerio.Storefront.Connector.Catalog;
 using Prinerio.Storefront.Connector.Common;
 using Prinerio.Storefront.Connector.Common.Catalog;
-using Prinerio.Storefront.Connector.InriverPmc.Catalog.MediaTransforming;
 using Prinerio.Storefront.Connector.InriverPmc.Configuration;
 using Prinerio.Storefront.Connector.InriverPmc.Mapping;
 using Prinerio.Storefront.Connector.InriverPmc.Naming;

@@ -5,9 +5,7 @@
 using System;
 using Prinerio.Storefront.Connector.Catalog;
 using Prinerio.Storefront.Connector.Common.Catalog;
-using Prinerio.Storefront.Connector.InriverPmc.Catalog.MediaTransforming;
 using Prinerio.Storefront.Connector.InriverPmc.Configuration;
-using Prinerio.Storefront.Connector.InriverPmc.Services;
 using Prinerio.Storefront.Connector.Logging;
 using inRiver.Remoting;
 using inRiver.Remoting.Objects;

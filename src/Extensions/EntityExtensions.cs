@@ -52,7 +52,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Extensions
 		/// </summary>
 		public static void SetField(this Entity source, string fieldTypeId, object value)
 		{
-			var field = source.GetField(fieldTypeId);
+			var field = EntityExtensions.GetField(source, fieldTypeId);
 			field.Data = value;
 		}
 

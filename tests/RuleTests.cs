@@ -4,6 +4,7 @@
  */
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using Example;
 using inRiver.Remoting.Objects;
@@ -104,7 +105,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Tests
         }
 
         [Fact]
-        public void Media_UnchangedContentIsNotUploadedAgain_ChangedContentReplacesTheFile_AndDroppedMediaIsRemoved()
+        public void Media_UnchangedContentIsNotUploadedAgain_ChangedContentReplacesTheFile_FailedDownloadKeepsIt_AndDroppedMediaIsRemoved()
         {
             using (var pim = new Pim())
             {
@@ -122,6 +123,10 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Tests
                 var newFileId = (int)pim.Data(pim.All("Resource").Single(), "FileId");
                 Assert.NotEqual(oldFileId, newFileId);
                 Assert.Null(pim.Manager.UtilityService.GetFile(oldFileId));
+
+                File.Delete(new Uri(pim.MediaFile("front.png", "v2")).LocalPath);
+                pim.Run("product-media", media);
+                Assert.Equal(newFileId, (int)pim.Data(pim.All("Resource").Single(), "FileId"));
 
                 pim.Run("product-media", "[ { recordId: 'P1', media: [] } ]");
                 Assert.Empty(pim.All("Resource"));

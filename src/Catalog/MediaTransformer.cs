@@ -184,12 +184,13 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Catalog
                 .ToList();
 
             // A partial DTO only adds and updates. A full DTO removes every linked resource whose
-            // FileId is not among the FileIds of the processed media. Because failed downloads
-            // were dropped, their existing resources are removed as well.
+            // FileId is not among the FileIds of the processed media and whose file name no media
+            // of the DTO names, so a resource whose download failed is kept.
             var mediaToRemove = entryMediaDto.IsPartial
                 ? new List<ResourceAndLink<TResource>>()
                 : mappedResources
                     .Where(x => !resourcesAndFiles.Select(y => y.Resource.FileId).Contains(x.FileId))
+                    .Where(x => !entryMediaDto.Media.Any(mediaDto => Path.GetFileName(mediaDto.Url) == x.Filename))
                     .Select(resource =>
                     {
                         // Single needs exactly one link of the media type from this entity to the
@@ -221,7 +222,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Catalog
         private ResourceAndFile<TResource> TryTransformResource(IMediaDto mediaDto, TResource existingResource)
         {
             var fileName = Path.GetFileName(mediaDto.Url);
-            if (fileName == null)
+            if (string.IsNullOrEmpty(fileName))
             {
                 return null;
             }

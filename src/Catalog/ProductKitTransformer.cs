@@ -227,7 +227,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Catalog
             // An existing link is reused only when both its target id and its group name match, so
             // moving a record to another group yields a new link and leaves the old one out of
             // Links.
-            var link = existingLinks.FirstOrDefault(originalLink => originalLink.Target.Id == entity.Id && GetGroupName(originalLink.LinkEntity).Equals(groupName));
+            var link = existingLinks.FirstOrDefault(originalLink => originalLink.Target.Id == entity.Id && string.Equals(GetGroupName(originalLink.LinkEntity), groupName));
 
             if (link == null)
             {

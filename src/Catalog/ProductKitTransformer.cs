@@ -185,12 +185,12 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Catalog
         /// </summary>
         private void IncreaseLoadLevel(IReadOnlyCollection<Link> links)
         {
-            var values = links.Select(link => link.LinkEntity.Id);
-            var fetchedLinks = _entityLoader.LoadEntities(values, LoadLevel.DataAndLinks);
+            var linkEntityIds = links.Select(link => link.LinkEntity.Id);
+            var fetchedLinkEntities = _entityLoader.LoadEntities(linkEntityIds, LoadLevel.DataAndLinks);
 
             foreach (var link in links)
             {
-                link.LinkEntity = fetchedLinks.GetValueOrDefault(link.LinkEntity.Id);
+                link.LinkEntity = fetchedLinkEntities.GetValueOrDefault(link.LinkEntity.Id);
             }
         }
 
@@ -215,7 +215,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Catalog
         /// Resolves the record id to a product first and an item second, so an id that resolves to
         /// both is linked as a product; an id matching neither throws LinkNotCreatedException.
         /// </summary>
-        private Link GetOrCreateLink(Entity prouductKit, string groupName, IReadOnlyCollection<Link> existingLinks, IDictionary<string, Entity> existingProducts, IDictionary<string, Entity> existingItems, string recordId)
+        private Link GetOrCreateLink(Entity productKit, string groupName, IReadOnlyCollection<Link> existingLinks, IDictionary<string, Entity> existingProducts, IDictionary<string, Entity> existingItems, string recordId)
         {
             var entity = existingProducts.GetValueOrDefault(_productCodeResolver.ResolveCode(recordId)) ?? existingItems.GetValueOrDefault(_variationCodeResolver.ResolveCode(recordId));
 
@@ -235,7 +235,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Catalog
                 // adds them.
                 link = new Link();
                 link.LinkType = GetLinkType(entity.EntityType);
-                link.Source = prouductKit;
+                link.Source = productKit;
                 link.Target = entity;
                 // The group entity is created but not saved here; ProductKitWriter saves it before
                 // adding the link.

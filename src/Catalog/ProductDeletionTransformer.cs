@@ -79,7 +79,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Catalog
 
             // A factory whose ProgressLog is null is rejected too; the exception names the
             // parameter "storefrontLoggerFactory.ProgressLog".
-            _log = storefrontLoggerFactory.ProgressLog ?? throw new ArgumentNullException(string.Format("{0}.{1}", "storefrontLoggerFactory", "ProgressLog"));
+            _log = storefrontLoggerFactory.ProgressLog ?? throw new ArgumentNullException($"{nameof(storefrontLoggerFactory)}.{nameof(storefrontLoggerFactory.ProgressLog)}");
         }
 
         public IEnumerable<TransformedItem<TProductDeletionDto, ProductWithItems<TProduct, TItem>>> Transform(ImportContext context, IEnumerable<TProductDeletionDto> items, IRuntimeProfilingItem profilingItem)
@@ -140,13 +140,13 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Catalog
             List<TItem> items = new List<TItem>();
             // Repeats the link filter from TransformChunk for this one product, which yields the
             // ids of its own items.
-            IEnumerable<int> productItemLinks = productEntity.OutboundLinks
+            IEnumerable<int> itemIds = productEntity.OutboundLinks
                 .Where(link => link.LinkType.Id.Equals(_pmcConfiguration.ProductItemLinkType.Id))
                 .Select(productItemLink => productItemLink.Target.Id);
 
-            foreach (int productItemLink in productItemLinks)
+            foreach (int itemId in itemIds)
             {
-                Entity itemEntity = existingItems.GetValueOrDefault(productItemLink);
+                Entity itemEntity = existingItems.GetValueOrDefault(itemId);
                 // A linked item that was not loaded is skipped, and the product is still returned
                 // with the items that were found.
                 if (itemEntity != null)

@@ -44,12 +44,12 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Catalog
             // Products the caller never pulls are never saved.
             foreach (var transformedItem in transformedItems)
             {
-                profilingItem.MonitorStep(() => WriteResource(transformedItem));
+                profilingItem.MonitorStep(() => WriteProduct(transformedItem));
                 yield return transformedItem;
             }
         }
 
-        private void WriteResource(TransformedItem<TProductDto, ProductWithItems<TProduct, TItem>> transformedItem)
+        private void WriteProduct(TransformedItem<TProductDto, ProductWithItems<TProduct, TItem>> transformedItem)
         {
             // This relies on the product entity having been loaded with outbound links, as
             // ProductTransformer does.
@@ -88,7 +88,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Catalog
                         LinkType = _pmcConfiguration.ProductItemLinkType,
                         Source = transformedItem.Target.Product.GetEntity(),
                         Target = item,
-                        LinkEntity = _pmcConfiguration.ProductItemLinkEntityType == null ? null : _entityWriter.AddOrUpdate(inRiver.Remoting.Objects.Entity.CreateEntity(_pmcConfiguration.ProductItemLinkEntityType))
+                        LinkEntity = _pmcConfiguration.ProductItemLinkEntityType == null ? null : _entityWriter.AddOrUpdate(Entity.CreateEntity(_pmcConfiguration.ProductItemLinkEntityType))
                     });
                 }
             }

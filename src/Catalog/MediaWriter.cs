@@ -98,10 +98,9 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Catalog
 
         protected virtual void RemoveMedia(IList<ResourceAndLink<TResource>> mediaToRemove)
         {
-            // This holds link Ids, not resource Ids. The links are deleted first, and then the
-            // resource entities they pointed to.
-            var resourceIdsToRemove = mediaToRemove.Select(x => x.ResourceLink.Id);
-            _inRiverManager.DataService.DeleteLinks(resourceIdsToRemove.ToList());
+            // The links are deleted first, and then the resource entities they pointed to.
+            var linkIdsToRemove = mediaToRemove.Select(x => x.ResourceLink.Id);
+            _inRiverManager.DataService.DeleteLinks(linkIdsToRemove.ToList());
 
             foreach (var resourceAndLink in mediaToRemove)
             {

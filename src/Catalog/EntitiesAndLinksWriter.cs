@@ -85,19 +85,19 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Catalog
 
 		private void UpsertAllEntities(EntitiesAndLinks entitiesAndLinks)
 		{
-			foreach (var entityAndLinks in entitiesAndLinks.Entities)
+			foreach (var entity in entitiesAndLinks.Entities)
 			{
-				_log.Debug($"Saving entity {entityAndLinks.GetEntity().EntityType.Id}.{entityAndLinks.GetEntity().Id} ({entityAndLinks.GetCulture()})");
+				_log.Debug($"Saving entity {entity.GetEntity().EntityType.Id}.{entity.GetEntity().Id} ({entity.GetCulture()})");
 				// The outbound links are copied before the save and put back after it, so link
 				// reconciliation sees the pre-save list whatever the save call leaves in it.
-				var links = entityAndLinks.GetEntity().OutboundLinks.ToArray();
-				var savedEntity = _entityWriter.AddOrUpdate(entityAndLinks);
+				var links = entity.GetEntity().OutboundLinks.ToArray();
+				var savedEntity = _entityWriter.AddOrUpdate(entity);
 				// Copies the saved id back onto the wrapper's entity, so new entities carry their
 				// assigned id when links are built.
-				entityAndLinks.GetEntity().Id = savedEntity.Id;
+				entity.GetEntity().Id = savedEntity.Id;
 
-				entityAndLinks.GetEntity().OutboundLinks.Clear();
-				entityAndLinks.GetEntity().OutboundLinks.AddRange(links);
+				entity.GetEntity().OutboundLinks.Clear();
+				entity.GetEntity().OutboundLinks.AddRange(links);
 			}
 		}
 
